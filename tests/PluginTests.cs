@@ -77,5 +77,43 @@ namespace InvIntro.Tests
             string[] vanilla = { "0,0 ", "50,550 Vanilla Intros is activated. Inv Intro won't show when opening the game.", "50,520 For MSC configuration check Vanilla Intros." };
             Assert.Equal(vanilla, OpenOptionsTab());
         }
+
+        [Fact]
+        public void MscTitleCardsDrawInvWithTheGameTitles()
+        {
+            Activate("moreslugcats");
+            AssertTitleCards(gameTitles.Append("Intro_Roll_C_inv").ToArray());
+            Set(plugin.optionsMenuInstance.mscCheckbox, false);
+            AssertTitleCards("Intro_Roll_C_inv");
+            Set(plugin.optionsMenuInstance.openingCheckbox, false);
+            AssertTitleCards("Intro_Roll_C_Artificer");
+        }
+
+        [Fact]
+        public void WithoutMscTheTitleCardIsInv()
+        {
+            AssertTitleCards("Intro_Roll_C_inv");
+        }
+
+        [Fact]
+        public void SlugBaseTitleCardsShareTheDraw()
+        {
+            Activate("slime-cubed.slugbase");
+            SlugBaseCharacter.Registry["B"] = new SlugBaseCharacter { titleCard = "" };
+            AssertTitleCards("Intro_Roll_C_inv");
+            SlugBaseCharacter.Registry["A"] = new SlugBaseCharacter { titleCard = "CardA" };
+            AssertTitleCards("CardA", "Intro_Roll_C_inv");
+            Set(plugin.optionsMenuInstance.onlySlugbaseCheckbox, true);
+            AssertTitleCards("CardA");
+        }
+
+        [Fact]
+        public void VanillaIntrosLeavesTheIntroRollAsBuilt()
+        {
+            Activate("selsario.vanillaintros");
+            AssertTitleCards("Intro_Roll_C");
+            Activate("moreslugcats");
+            AssertTitleCards(gameTitles);
+        }
     }
 }
